@@ -47,6 +47,12 @@ namespace IAmYourBeastArchipelago.Helpers
             }
         }
 
+        void Awake()
+        {
+            // The window is created once, so the handler is added once.
+            ArchipelagoManager.OnUnexpectedDisconnect += reason => DisplayMessage("Lost connection to Archipelago: " + reason, true);
+        }
+
         void OnGUI()
         {
             if (!showWindow) return;

@@ -134,6 +134,8 @@ public static class Actions
             return LevelSelect();
         }
         GUI.Click(text);
+        // The window drawn after the click's frame shows what the click changed.
+        Host.RunFrame();
         Host.RunFrame();
         return Window();
     }

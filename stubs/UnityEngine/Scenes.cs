@@ -34,6 +34,7 @@ namespace UnityEngine.SceneManagement
             var old = active.handle;
             foreach (var go in Object.Live<GameObject>().Where(g => g.scene.handle == old && old != 0 && (g.hideFlags & HideFlags.DontSave) == 0))
                 go.DestroyTree();
+            lock (Object.registry) Object.registry.RemoveAll(o => o.destroyed);
             active = new Scene { handle = ++lastHandle, name = sceneName.Split('/').Last() };
             sceneBuilder?.Invoke(active);
             sceneLoaded?.Invoke(active, LoadSceneMode.Single);
