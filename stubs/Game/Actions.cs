@@ -64,8 +64,8 @@ public static class Actions
         {
             var slide = Child(root.gameObject, collection.GetDisplayName()).AddComponent<UILevelSelectCategorySlide>();
             slide.collection = collection;
-            slide.lockedText = Child(slide.gameObject, "Locked Text").AddComponent<UnityEngine.UI.Text>();
             slide.lockedAnchor = Child(slide.gameObject, "Locked");
+            slide.lockedText = Child(slide.lockedAnchor, "Locked Text").AddComponent<UnityEngine.UI.Text>();
             slide.unlockedAnchor = Child(slide.gameObject, "Unlocked");
             root.slides.Add(slide);
         }

@@ -112,7 +112,7 @@ public class UILevelSelectCategorySlide : MonoBehaviour
     }
 
     public override string ToString() => $"{collection.GetDisplayName()}: {(locked ? "locked" : "unlocked")}" +
-        (lockedText.text == "" ? "" : $" ({lockedText.text})");
+        (lockedText.gameObject.activeInHierarchy ? $" ({lockedText.text})" : "");
 }
 
 public class UILevelSelectionRoot : MonoBehaviour
