@@ -107,6 +107,15 @@ public abstract class GameTest : IDisposable
 
     protected int Logged(string line) => Server.LogLines().Count(l => l == line);
 
+    /// <summary>Gives items from the server and waits until the game has handled them: items are handled
+    /// in order, so a level item given last shows when they all have been.</summary>
+    protected void GiveAll(params string[] items)
+    {
+        foreach (var item in items) Server.Give(item);
+        Give("Support Group Level 9", () => ProgressTracker.IsUnlocked(new ProgressTracker.LevelKey("PostLaunchPack1", 9)));
+        ProgressTracker.unlockedLevels.Remove(new ProgressTracker.LevelKey("PostLaunchPack1", 9));
+    }
+
     /// <summary>Gives an item from the server and waits until the game has handled it.</summary>
     protected void Give(string item, Func<bool> handled)
     {

@@ -123,11 +123,10 @@ public class LocationCheckHelper
     internal LocationCheckHelper(ArchipelagoSession session)
     {
         this.session = session;
-        AllLocationsChecked = new ReadOnlyCollection<long>(checkedList);
     }
 
-    // Live view: grows with Connected, RoomUpdate and own checks.
-    public ReadOnlyCollection<long> AllLocationsChecked { get; }
+    // A copy taken under the lock, as RoomUpdate grows the list on the receive thread while the game reads it.
+    public ReadOnlyCollection<long> AllLocationsChecked { get { lock (checkedList) return checkedList.ToList().AsReadOnly(); } }
 
     public long GetLocationIdFromName(string game, string locationName) =>
         session.LocationIds.TryGetValue(locationName, out var id) ? id : -1;
@@ -137,7 +136,7 @@ public class LocationCheckHelper
 
     public Task CompleteLocationChecksAsync(params long[] ids)
     {
-        Add(ids);
+        Add(ids.Where(session.LocationNames.ContainsKey));
         return session.Socket.SendAsync(new JObject { ["cmd"] = "LocationChecks", ["locations"] = new JArray(ids) });
     }
 
