@@ -35,6 +35,8 @@ namespace IAmYourBeastArchipelago.Core
         {
             // With these slot options off, the weapon is always available. Names missing from the
             // table also count as unlocked.
+            // The claymore's prompt description is "Claymore"; its entry is "Claymore Mine".
+            if (name == "Claymore") name = "Claymore Mine";
             if (name == "Kick" && !Archipelago.SlotData.IsKickUnlock) return true;
             if (!Archipelago.SlotData.AreWeaponsUnlockable) return true;
 
