@@ -77,9 +77,9 @@ public abstract class GameTest : IDisposable
     }
 
     /// <summary>Starts a server, logs in and waits for the starting items.</summary>
-    protected void Login(Action<Seed> change = null)
+    protected void Login(Action<Seed> change = null, string seedName = null)
     {
-        StartServer(change);
+        StartServer(change, seedName);
         Assert.Contains("Successfully connected to Archipelago", Connect());
         Until(() => ProgressTracker.IsUnlocked(new ProgressTracker.LevelKey("Main", 1)));
     }
