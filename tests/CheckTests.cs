@@ -52,6 +52,10 @@ public class CheckTests : GameTest
         });
         Actions.Complete("4");
         UntilLogged("check: Story Level 1 - S Rank -> Combat Knife");
+        ProgressTracker.unlockedLevels.Add(new ProgressTracker.LevelKey("DLC_2", 1));
+        Actions.Play("DLC_2 1");
+        Actions.Complete("0");
+        Actions.Frames("5");
         Assert.Equal(0, Logged("goal: Player1"));
         Actions.Play("Story 2");
         Actions.Complete("0");
