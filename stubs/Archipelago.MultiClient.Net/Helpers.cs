@@ -108,7 +108,7 @@ public class ReceivedItemsHelper
                 received++;
                 var id = (long)items[i]["item"];
                 session.ItemNames.TryGetValue(id, out var name);
-                queue.Enqueue(new ItemInfo { ItemId = id, ItemName = name, LocationId = (long)items[i]["location"], Player = (int)items[i]["player"] });
+                queue.Enqueue(new ItemInfo { ItemId = id, ItemName = name });
                 handlers?.Invoke(this);
             }
         }

@@ -5,7 +5,7 @@ using Newtonsoft.Json;
 
 namespace Archipelago.MultiClient.Net.Enums
 {
-    [System.Flags] public enum ItemsHandlingFlags { NoItems = 0, AllItems = 7 }
+    [System.Flags] public enum ItemsHandlingFlags { AllItems = 7 }
     public enum ArchipelagoClientState { ClientGoal = 30 }
 }
 
@@ -15,8 +15,6 @@ namespace Archipelago.MultiClient.Net.Models
     {
         public string ItemName { get; internal set; }
         public long ItemId { get; internal set; }
-        public long LocationId { get; internal set; }
-        public int Player { get; internal set; }
     }
 }
 
@@ -33,11 +31,10 @@ namespace Archipelago.MultiClient.Net.Packets
 
 namespace Archipelago.MultiClient.Net
 {
-    public abstract class LoginResult { public abstract bool Successful { get; } }
+    public abstract class LoginResult { }
 
     public class LoginSuccessful : LoginResult
     {
-        public override bool Successful => true;
         public int Slot { get; internal set; }
         public Dictionary<string, object> SlotData { get; internal set; }
     }
@@ -45,7 +42,6 @@ namespace Archipelago.MultiClient.Net
     public class LoginFailure : LoginResult
     {
         public LoginFailure(params string[] errors) { Errors = errors; }
-        public override bool Successful => false;
         public string[] Errors { get; }
     }
 }

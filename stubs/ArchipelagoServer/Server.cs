@@ -29,8 +29,6 @@ public class Server : IDisposable
     private readonly List<string> log = new();
     private TcpListener listener;
 
-    public event Action<string> Logged;
-
     public Server(Seed seed)
     {
         this.seed = seed;
@@ -87,7 +85,6 @@ public class Server : IDisposable
     {
         lock (log) log.Add(line);
         Console.WriteLine(line);
-        Logged?.Invoke(line);
     }
 
     private async Task AcceptLoop(TcpListener l)
