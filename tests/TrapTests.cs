@@ -27,7 +27,7 @@ public class TrapTests : GameTest
     public void TrapsReceivedOutsideALevelWaitForTheSpawnOrAreDropped()
     {
         Login();
-        GiveAll("Bleed Trap", "Super Strength", "Immobilizer Trap", "Health Pack", "Air Strike Trap");
+        GiveAll("Bleed Trap", "Super Strength", "Immobilizer Trap", "Health Pack", "Air Strike Trap", "Disarm Trap");
         Actions.Start();
         var player = Actions.Play("Story 1");
         Assert.Contains("Health 2/4", player);
@@ -36,6 +36,8 @@ public class TrapTests : GameTest
         Assert.Contains("air strikes off", player);
         Actions.Frames("1");
         Assert.Equal(1, Health.bleeds);
+        Actions.Try("Tree Bark");
+        Assert.Contains("Weapon: Tree Bark (limited use)", Actions.Player());
     }
 
     [Fact]
@@ -84,6 +86,10 @@ public class TrapTests : GameTest
         Until(() => Actions.Player().Contains("air strikes enabled"), frames: false);
         Actions.Complete("1");
         Assert.Contains("air strikes off", Actions.Player());
+        Actions.Play("Story 1");
+        GiveAll("Air Strike Trap");
+        Assert.Contains("air strikes enabled", Actions.Player());
+        Assert.Contains("air strikes off", Actions.Play("Story 1"));
     }
 
     [Fact]
