@@ -40,7 +40,7 @@ public static class Actions
             new GameObject("Fade").AddComponent<UISceneTransitionFade>();
         }
         else if (scene.name == "LevelSelect") BuildLevelSelect();
-        else if (Game.levelToLoad != null && scene.name == Game.levelToLoad.sceneName.Split('/').Last() && scene.name != GameData.CreditsScene)
+        else if (Game.levelToLoad != null && scene.name == Game.levelToLoad.sceneName && scene.name != GameData.CreditsScene)
             BuildLevel(Game.levelToLoad);
     }
 
