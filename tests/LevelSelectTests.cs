@@ -60,7 +60,8 @@ public class LevelSelectTests : GameTest
         Assert.Contains("Cold Sweat can't be chosen.", Actions.Category("Cold Sweat"));
         GameManager.instance.dlc_manager.quittingTimeOwned = false;
         slides = Actions.Slides();
-        Assert.Contains("Cold Sweat: locked (You do not have the Quitting Time DLC, but it is included in this Session.)", slides);
+        Assert.Contains("Story: unlocked", slides);
+        Assert.Contains("Cold Sweat: locked (This collection is not included)", slides);
         Assert.Contains("Quitting Time: locked (You do not have the Quitting Time DLC, but it is included in this Session.)", slides);
     }
 

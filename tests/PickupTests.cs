@@ -1,3 +1,4 @@
+using IAmYourBeastArchipelago.Core;
 using System.Linq;
 using Xunit;
 
@@ -29,7 +30,7 @@ public class PickupTests : GameTest
     [Fact]
     public void GroupedPickupsAreOneCheckAtTheTargetLessTolerance()
     {
-        LoginAndPlay("Story 21", seed => { seed.StartingItems.Add("Story Level 21"); seed.SlotData["pickup_locations"] = "grouped"; });
+        LoginAndPlay("Story 21", seed => { seed.StartingItems.AddRange(new[] { "Story Level 21", "Story Level 19" }); seed.SlotData["pickup_locations"] = "grouped"; });
         for (int i = 1; i <= 6; i++) Actions.Use(i.ToString());
         Actions.Frames("5");
         Assert.Equal(0, PickupChecks());
@@ -38,6 +39,13 @@ public class PickupTests : GameTest
         UntilLogged("check: Story Level 21 - Collect Pickups -> nothing");
         Actions.Frames("5");
         Assert.Equal(1, PickupChecks());
+        // Story 19's excluded pickup 9 does not count toward its target of 9.
+        Actions.Menu();
+        Actions.Play("Story 19");
+        for (int i = 1; i <= 9; i++) Actions.Use(i.ToString());
+        Assert.False(ProgressTracker.IsPickupComplete(0, new ProgressTracker.LevelKey("Main", 19)));
+        Actions.Use("10");
+        UntilLogged("check: Story Level 19 - Collect Pickups -> nothing");
     }
 
     [Fact]

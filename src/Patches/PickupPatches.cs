@@ -198,7 +198,8 @@ public class PickupPatches
 
             if (SlotData.PickupLocations == "grouped")
             {
-                collectedPickups.Add(__instance);
+                // Only tracked pickups count toward the grouped target.
+                if (currentLevelPickups.Contains(__instance)) collectedPickups.Add(__instance);
                 // Once the target is reached, every later use sends the grouped check again.
                 if (collectedPickups.Count >= GetGroupedTarget())
                 {

@@ -230,8 +230,9 @@ namespace IAmYourBeastArchipelago.Patches
     public static class CategoryUnlockUIPatch
     {
         /// <summary>
-        /// Collection slides open according to slot data, not game progress. The missing-DLC
-        /// message takes precedence over "not included", and only the last branch clears locked.
+        /// Collection slides open according to slot data, not game progress. On the Quitting Time
+        /// slide the missing-DLC message takes precedence over "not included", and only the last
+        /// branch clears locked.
         /// </summary>
         static void Postfix(UILevelSelectCategorySlide __instance)
         {
@@ -247,7 +248,7 @@ namespace IAmYourBeastArchipelago.Patches
             };
             DLCManager dlcManager = GameManager.instance?.dlc_manager;
             bool quittingDLC = dlcManager.Is_QUITTING_TIME_DLC_Unlocked();
-            if (SlotData.IsQuittingTimeIncluded && !quittingDLC)
+            if (collectionName == "Quitting Time" && SlotData.IsQuittingTimeIncluded && !quittingDLC)
             {
                 __instance.lockedText.text = "You do not have the Quitting Time DLC, but it is included in this Session.";
             }
