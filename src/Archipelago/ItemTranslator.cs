@@ -36,18 +36,18 @@ public static class ItemTranslator
     /// Maps a game category to its Archipelago name, e.g. "Main" → "Story". Unmapped values pass
     /// through unchanged.
     /// </summary>
-    public static string ToArchipelagoCategory(string apCategory)
+    public static string ToArchipelagoCategory(string gameCategory)
     {
-        return ReverseCategoryMap.TryGetValue(apCategory, out var gameCat) ? gameCat : apCategory;
+        return ReverseCategoryMap.TryGetValue(gameCategory, out var apCategory) ? apCategory : gameCategory;
     }
 
     /// <summary>
     /// Maps an Archipelago category to the game's, e.g. "Support Group" → "PostLaunchPack1".
     /// Unmapped values pass through.
     /// </summary>
-    public static string ToGameCategory(string gameCategory)
+    public static string ToGameCategory(string apCategory)
     {
-        return CategoryMap.TryGetValue(gameCategory, out var apCat) ? apCat : gameCategory;
+        return CategoryMap.TryGetValue(apCategory, out var gameCategory) ? gameCategory : apCategory;
     }
 
     public static (string category, int id) ParseApNameToLevelKey(string levelName)
