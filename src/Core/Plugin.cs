@@ -12,7 +12,7 @@ namespace IAmYourBeastArchipelago.Core
     [BepInPlugin("com.solvavia.iayb.archipelago", "IAYB Archipelago", "0.1.0")]
     public class Plugin : BaseUnityPlugin
     {
-        internal static new ManualLogSource Log;
+        internal static ManualLogSource Log;
 
         private void Awake()
         {
