@@ -345,8 +345,7 @@ namespace IAmYourBeastArchipelago.Core
             //and True for Grouped only when the last one is collected.
             if (SlotData.PickupLocations == "individual")
             {
-                bool check = state.sentPickups.Contains(index);
-                return check;
+                return state.sentPickups.Contains(index);
             }
             else if (SlotData.PickupLocations == "grouped")
             {
@@ -354,9 +353,6 @@ namespace IAmYourBeastArchipelago.Core
             }
             //Remaining option is None
             return true;
-
-
-
         }
 
         public static void SetAllLocationsChecked(System.Collections.ObjectModel.ReadOnlyCollection<long> allLocations)
@@ -371,8 +367,8 @@ namespace IAmYourBeastArchipelago.Core
                 var indexList = new HashSet<int>();
                 foreach (var aploc in AllCheckedLocations)
                 {
-                    var tempKey = ItemTranslator.ParseApIdToLevelKey(aploc);
-                    if (key == tempKey)
+                    var locationKey = ItemTranslator.ParseApIdToLevelKey(aploc);
+                    if (key == locationKey)
                     {
                         int index = ItemTranslator.ParseApToPickupIndex(aploc);
                         // -1 marks a location that is not an individual pickup.
@@ -388,8 +384,8 @@ namespace IAmYourBeastArchipelago.Core
             {
                 foreach (var aploc in AllCheckedLocations)
                 {
-                    var tempKey = ItemTranslator.ParseApIdToLevelKey(aploc);
-                    if (key == tempKey)
+                    var locationKey = ItemTranslator.ParseApIdToLevelKey(aploc);
+                    if (key == locationKey)
                     {
                         // Only ever sets true, never resets to false.
                         if (ItemTranslator.ParseApToPickupComplete(aploc))
