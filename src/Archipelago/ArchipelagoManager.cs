@@ -73,7 +73,7 @@ public static class ArchipelagoManager
     public static void SendCheck(string name)
     {
         if (Session == null) return;
-        var id = Session.Locations.GetLocationIdFromName(ArchipelagoManager.GameName, name);
+        var id = Session.Locations.GetLocationIdFromName(GameName, name);
         Session.Locations.CompleteLocationChecksAsync(id);
     }
 

@@ -25,8 +25,7 @@ public static class SlotData
     public static bool DeathLinkEnabled => data != null ? Convert.ToBoolean(data["death_link_enabled"]) : false;
     public static bool AreWeaponsUnlockable => data != null ? Convert.ToBoolean(data["are_weapons_unlockable"]) : false;
     /// <summary>
-    /// The shown code compares only "individual" and "grouped". Any other value sends no pickup
-    /// checks.
+    /// Only "individual" and "grouped" are compared. Any other value sends no pickup checks.
     /// </summary>
     public static string PickupLocations => data != null ? Convert.ToString(data["pickup_locations"]) : "none";
     /// <summary>

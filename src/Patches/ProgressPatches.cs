@@ -346,8 +346,8 @@ namespace IAmYourBeastArchipelago.Patches
                     // Levels without progress data keep their current visibility.
                     if (levelData != null)
                     {
-                        var key = new Core.ProgressTracker.LevelKey(levelData.GetCategory(), levelData.GetID());
-                        button.gameObject.SetActive(Core.ProgressTracker.IsUnlocked(key));
+                        var key = new ProgressTracker.LevelKey(levelData.GetCategory(), levelData.GetID());
+                        button.gameObject.SetActive(ProgressTracker.IsUnlocked(key));
                     }
                 }
                 else
@@ -423,7 +423,7 @@ namespace IAmYourBeastArchipelago.Patches
             {
                 // The filter is reapplied on a category change only while filtering is on.
                 if (disableLevels)
-                    ToggleActiveLevels.ApplyFilter(__instance);
+                    ApplyFilter(__instance);
             }
         }
 
